@@ -1,0 +1,22 @@
+using System;
+using System.Xml.Serialization;
+
+namespace TimeSheetControl.ObjectModel {
+    public class TimeSheetEntry {
+        [XmlAttribute]
+        public DateTime CreatedDate { get; set; }
+        [XmlAttribute]
+        public string CreatedBy { get; set; }
+        [XmlAttribute]
+        public DateTime TimeSheetDate { get; set; }
+        [XmlAttribute]
+        public decimal Minutes { get; set; }
+        [XmlAttribute]
+        public string Comments { get; set; }
+
+        /// <summary>
+        /// Decimal division keeps fractions: 90 minutes gives 1.5 hours, 45 gives 0.75.
+        /// </summary>
+        public decimal Hours => Minutes / 60;
+    }
+}
