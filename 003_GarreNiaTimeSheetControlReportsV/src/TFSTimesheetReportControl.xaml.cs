@@ -177,6 +177,7 @@ namespace GarreNia.TimeSheetControl_Reports_VSPackage
                 var userDomain = currentConnectionCollection != null
                                      ? currentConnectionCollection.AuthorizedIdentity.GetAttribute("DOMAIN", "")
                                      : string.Empty;
+                exMsg = ex.Message;
                 MessageBox.Show(string.Format(
                     "An exception occurred while attempting to load tfs work items. (UserDomain: {1}). {0}", exMsg, userDomain));
                 return;
@@ -206,7 +207,7 @@ namespace GarreNia.TimeSheetControl_Reports_VSPackage
             catch (Exception ex)
             {
                 string exMsg = string.Empty;
-
+                exMsg = ex.Message;
                 MessageBox.Show(string.Format("An exception occurred while building display of timesheet data. {0}",
                                               exMsg));
             }
