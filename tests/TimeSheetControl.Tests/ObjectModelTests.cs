@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.Linq;
+using System.Threading;
 using TimeSheetControl.ObjectModel;
 using Xunit;
 
@@ -27,6 +29,28 @@ namespace TimeSheetControl.Tests
             Assert.Equal("design <review>", read[0].Comments);
             Assert.Equal(1.5m, read[0].Hours);
             Assert.Equal(45m, read[1].Minutes);
+        }
+
+        [Fact]
+        public void WeekAndDayFollowTheEntrysDateAndTheCurrentCulture()
+        {
+            var entry = new TimeSheetEntry { TimeSheetDate = new DateTime(2027, 1, 1, 17, 45, 0) };
+            var culture = new CultureInfo("en-US");
+            culture.DateTimeFormat.FirstDayOfWeek = DayOfWeek.Monday;
+            var saved = Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+                culture.DateTimeFormat.CalendarWeekRule = CalendarWeekRule.FirstFourDayWeek;
+                Assert.Equal(53, entry.WeekOfYear);
+                culture.DateTimeFormat.CalendarWeekRule = CalendarWeekRule.FirstDay;
+                Assert.Equal(1, entry.WeekOfYear);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = saved;
+            }
+            Assert.Equal(new DateTime(2027, 1, 1), entry.DateWithoutTime);
         }
 
         [Fact]
