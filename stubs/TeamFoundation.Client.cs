@@ -63,13 +63,10 @@ namespace Microsoft.TeamFoundation.Client
         /// </summary>
         public static TeamFoundationServer GetServer(string uri, UICredentialsProvider credentialsProvider)
         {
-            lock (Servers)
-            {
-                TeamFoundationServer server;
-                if (!Servers.TryGetValue(uri, out server))
-                    Servers[uri] = server = new TeamFoundationServer(uri);
-                return server;
-            }
+            TeamFoundationServer server;
+            if (!Servers.TryGetValue(uri, out server))
+                Servers[uri] = server = new TeamFoundationServer(uri);
+            return server;
         }
     }
 }
