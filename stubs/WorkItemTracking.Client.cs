@@ -107,8 +107,7 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
             var fieldName = clause.Groups[1].Value;
             var text = clause.Groups[2].Value;
             return new WorkItemCollection(_workItems
-                .Where(workItem => workItem.Fields[fieldName] != null && workItem.Fields[fieldName].Value != null
-                    && workItem.Fields[fieldName].Value.ToString().IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0)
+                .Where(workItem => workItem.Fields[fieldName]?.Value?.ToString().IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0)
                 .ToList());
         }
     }
