@@ -400,13 +400,20 @@ namespace TimeSheetControl.Web
             TimeSheetEntry entry = new TimeSheetEntry();
             entry.CreatedBy = UserTextBox.Text;
             entry.CreatedDate = DateTime.Now;
+            // Hours that are not a number, or a date that does not parse, are reported under the
+            // table, and nothing is added or saved.
+            decimal hours;
+            DateTime timeSheetDate;
+            if (!Decimal.TryParse(HoursTextBox.Text, out hours) || !DateTime.TryParse(EntryDateTextBox.Text, out timeSheetDate))
+            {
+                Controls.Add(new Label { Text = "Enter the hours as a number and a valid date." });
+                return;
+            }
             // The entry stores minutes, not hours. 1.5 hours typed becomes 90 minutes.
-            // Decimal.Parse throws FormatException on non-numeric text, before anything is added
-            // or saved.
-            entry.Minutes = Decimal.Parse(HoursTextBox.Text) * 60;
-            // DateTime.Parse uses the current culture, the same one ToShortDateString used to fill
-            // the box, so the default text parses back.
-            entry.TimeSheetDate = DateTime.Parse(EntryDateTextBox.Text);
+            entry.Minutes = hours * 60;
+            // DateTime.TryParse uses the current culture, the same one ToShortDateString used to
+            // fill the box, so the default text parses back.
+            entry.TimeSheetDate = timeSheetDate;
             entry.Comments = CommentsTextBox.Text;
             TimeSheet.Add(entry);
             // The whole sheet, including the new entry, is serialized back into the configured

@@ -131,7 +131,8 @@ namespace TimeSheetControl.Tests
 
             var workItem = CreateWorkItem(null, null);
             control = Show(workItem);
-            Assert.Throws<FormatException>(() => Add(control, "two", "bad"));
+            Add(control, "two", "bad");
+            Assert.Contains("hours as a number", control.Controls.OfType<Label>().Single().Text);
             Assert.Null(workItem.Fields[TimesheetField].Value);
             Assert.Null(workItem.Fields[CompletedWorkField].Value);
             Assert.Equal(0, workItem.Id);
