@@ -91,14 +91,14 @@ namespace GarreNia.TimeSheetControl_Reports_VSPackage
         {
             parent.Items.Clear();
             // Sorting before grouping keeps the weeks in date order, because GroupBy yields groups
-            // in the order each key first appears. Weeks are keyed by WeekOfYear alone, so the
-            // same week number from different years falls into one group.
-            var itemResourcesByWeek = summaryItems.OrderBy(item => item.Entry.TimeSheetDate).GroupBy(item => new { item.Entry.WeekOfYear }).Select(g => new { g.Key.WeekOfYear, Hours = g.Sum(b => b.Entry.Hours), Items = g });
+            // in the order each key first appears. Weeks are keyed by year and WeekOfYear, so the
+            // same week number from different years falls into separate groups.
+            var itemResourcesByWeek = summaryItems.OrderBy(item => item.Entry.TimeSheetDate).GroupBy(item => new { item.Entry.TimeSheetDate.Year, item.Entry.WeekOfYear }).Select(g => new { g.Key.Year, g.Key.WeekOfYear, Hours = g.Sum(b => b.Entry.Hours), Items = g });
             foreach (var item in itemResourcesByWeek)
             {
                 TimesheetTreeViewItem node = new TimesheetTreeViewItem() 
                 { 
-                    Header = string.Format("Week {0} ({1:f2} hours)", item.WeekOfYear, item.Hours),
+                    Header = string.Format("Week {0} of {2} ({1:f2} hours)", item.WeekOfYear, item.Hours, item.Year),
                     TimeSheetSummaryItems = item.Items.ToList()
                 };
                 parent.Items.Add(node);
@@ -240,7 +240,7 @@ namespace GarreNia.TimeSheetControl_Reports_VSPackage
             if (!groups.Contains(GroupBy.Week))
                 parent.Items.Add(new GroupingTreeViewItem(GroupBy.Week) { TimeSheetSummaryItems = summaryItems });
             // Day is offered only below a Week grouping, and Iteration only below a Project
-            // grouping. For example, under By Week > Week 12 the choices are Day, Project,
+            // grouping. For example, under By Week > Week 12 of 2026 the choices are Day, Project,
             // Resource and WorkItem.
             if (!groups.Contains(GroupBy.Day) && groups.Contains(GroupBy.Week))
                 parent.Items.Add(new GroupingTreeViewItem(GroupBy.Day) { TimeSheetSummaryItems = summaryItems });
