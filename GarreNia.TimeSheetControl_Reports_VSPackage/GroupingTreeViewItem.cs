@@ -109,8 +109,8 @@ namespace GarreNia.TimeSheetControl_Reports_VSPackage
         static private void BuildTreeNodesByDay(TreeViewItem parent, List<TimesheetSummaryItem> summaryItems)
         {
             parent.Items.Clear();
-            var itemResourcesByWeek = summaryItems.OrderBy(item => item.Entry.DateWithoutTime).GroupBy(item => new { item.Entry.DateWithoutTime }).Select(g => new { g.Key.DateWithoutTime, Hours = g.Sum(b => b.Entry.Hours), Items = g });
-            foreach (var item in itemResourcesByWeek)
+            var itemResourcesByDay = summaryItems.OrderBy(item => item.Entry.DateWithoutTime).GroupBy(item => new { item.Entry.DateWithoutTime }).Select(g => new { g.Key.DateWithoutTime, Hours = g.Sum(b => b.Entry.Hours), Items = g });
+            foreach (var item in itemResourcesByDay)
             {
                 TimesheetTreeViewItem node = new TimesheetTreeViewItem() 
                 { 
@@ -126,8 +126,8 @@ namespace GarreNia.TimeSheetControl_Reports_VSPackage
         {
             parent.Items.Clear();
             // Not sorted, so projects appear in the order they first occur in the list.
-            var itemResourcesByWeek = summaryItems.GroupBy(item => new { item.ProjectName }).Select(g => new { g.Key.ProjectName, Hours = g.Sum(b => b.Entry.Hours), Items = g });
-            foreach (var item in itemResourcesByWeek)
+            var itemResourcesByProject = summaryItems.GroupBy(item => new { item.ProjectName }).Select(g => new { g.Key.ProjectName, Hours = g.Sum(b => b.Entry.Hours), Items = g });
+            foreach (var item in itemResourcesByProject)
             {
                 TimesheetTreeViewItem node = new TimesheetTreeViewItem() 
                 { 
@@ -144,8 +144,8 @@ namespace GarreNia.TimeSheetControl_Reports_VSPackage
             parent.Items.Clear();
             // Keyed by id, iteration and title together, so one work item whose iteration or title
             // differs between entries shows up as several nodes.
-            var itemResourcesByWeek = summaryItems.GroupBy(item => new { item.WIID, item.Iteration, item.Title }).Select(g => new { g.Key.WIID, g.Key.Iteration, g.Key.Title, Hours = g.Sum(b => b.Entry.Hours), Items = g });
-            foreach (var item in itemResourcesByWeek)
+            var itemResourcesByWorkItem = summaryItems.GroupBy(item => new { item.WIID, item.Iteration, item.Title }).Select(g => new { g.Key.WIID, g.Key.Iteration, g.Key.Title, Hours = g.Sum(b => b.Entry.Hours), Items = g });
+            foreach (var item in itemResourcesByWorkItem)
             {
                 TimesheetTreeViewItem node = new TimesheetTreeViewItem() 
                 { 
@@ -163,8 +163,8 @@ namespace GarreNia.TimeSheetControl_Reports_VSPackage
         static private void BuildTreeNodesByIteration(TreeViewItem parent, List<TimesheetSummaryItem> summaryItems)
         {
             parent.Items.Clear();
-            var itemResourcesByWeek = summaryItems.GroupBy(item => new { item.Iteration }).Select(g => new { g.Key.Iteration, Hours = g.Sum(b => b.Entry.Hours), Items = g });
-            foreach (var item in itemResourcesByWeek)
+            var itemResourcesByIteration = summaryItems.GroupBy(item => new { item.Iteration }).Select(g => new { g.Key.Iteration, Hours = g.Sum(b => b.Entry.Hours), Items = g });
+            foreach (var item in itemResourcesByIteration)
             {
                 TimesheetTreeViewItem node = new TimesheetTreeViewItem()
                 {
@@ -188,10 +188,10 @@ namespace GarreNia.TimeSheetControl_Reports_VSPackage
                 TreeViewItem tvi = sender as TreeViewItem;
                 if (tvi == null)
                     return;
-                int WIID = int.Parse(tvi.Tag.ToString());
+                int workItemId = int.Parse(tvi.Tag.ToString());
                 TeamFoundationServer tfs = TFSTimesheetReportControl.GetCurrentTFSConnection();
                 DocumentService documentService = TFSTimesheetReportControl.GetDocumentService();
-                IWorkItemDocument workItemDocument = documentService.GetWorkItem(tfs, WIID, sender);
+                IWorkItemDocument workItemDocument = documentService.GetWorkItem(tfs, workItemId, sender);
                 // Load then Reload makes the document show the server's current state before it is
                 // displayed.
                 workItemDocument.Load();
