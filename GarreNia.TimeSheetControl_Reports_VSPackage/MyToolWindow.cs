@@ -13,7 +13,7 @@ namespace GarreNia.TimeSheetControl_Reports_VSPackage
     /// This class derives from the ToolWindowPane class provided from the MPF in order to use its 
     /// implementation of the IVsWindowPane interface.
     /// </summary>
-    [Guid("23999121-4f2d-442b-8948-4b84b8f6d148")]
+    [Guid(GuidList.guidToolWindowPersistanceString)]
     public class MyToolWindow : ToolWindowPane
     {
         /// <summary>

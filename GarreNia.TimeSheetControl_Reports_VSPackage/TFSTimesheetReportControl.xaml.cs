@@ -53,9 +53,9 @@ namespace GarreNia.TimeSheetControl_Reports_VSPackage
         {
             try
             {
-                var dte2 = Package.GetGlobalService(typeof(DTE)) as DTE;
+                var dte = Package.GetGlobalService(typeof(DTE)) as DTE;
                 var tfsService =
-                    ((_DTE)dte2).GetObject("Microsoft.VisualStudio.TeamFoundation.TeamFoundationServerExt") as
+                    dte.GetObject("Microsoft.VisualStudio.TeamFoundation.TeamFoundationServerExt") as
                     TeamFoundationServerExt;
 
                 if (tfsService == null || tfsService.ActiveProjectContext == null ||
@@ -71,10 +71,8 @@ namespace GarreNia.TimeSheetControl_Reports_VSPackage
             }
             catch (Exception ex)
             {
-                string exMsg = string.Empty;
-                exMsg = ex.Message;
                 MessageBox.Show(string.Format("An exception occurred while obtaining current TFS connection details. {0}",
-                                              exMsg));
+                                              ex.Message));
             }
             return null;
         }
@@ -87,9 +85,9 @@ namespace GarreNia.TimeSheetControl_Reports_VSPackage
         {
             if (_documentService == null)
             {
-                var dte2 = Package.GetGlobalService(typeof(DTE)) as DTE;
+                var dte = Package.GetGlobalService(typeof(DTE)) as DTE;
                 _documentService =
-                    ((_DTE)dte2).GetObject("Microsoft.VisualStudio.TeamFoundation.WorkItemTracking.DocumentService") as
+                    dte.GetObject("Microsoft.VisualStudio.TeamFoundation.WorkItemTracking.DocumentService") as
                     DocumentService;
             }
             return _documentService;
@@ -139,13 +137,10 @@ namespace GarreNia.TimeSheetControl_Reports_VSPackage
                             // A null field value would throw here and be caught below, discarding
                             // every item gathered so far.
                             var rawTimeSheetData = workItem.Fields["Custom.Timesheets.TimesheetRawData"].Value.ToString();
-                            var id = workItem.Id;
-                            var projectName = workItem.Project.Name;
-                            
                             timeSheetSummaryList.Add(new TimesheetSummary()
                                                          {
-                                                             WorkItemID = id,
-                                                             ProjectName = projectName,
+                                                             WorkItemID = workItem.Id,
+                                                             ProjectName = workItem.Project.Name,
                                                              Title = workItem.Title,
                                                              Area = workItem.AreaPath,
                                                              Iteration = workItem.IterationPath,
@@ -156,16 +151,14 @@ namespace GarreNia.TimeSheetControl_Reports_VSPackage
                     }
                     catch (Exception ex)
                     {
-                        string exMsg = string.Empty;
                         // The user's domain is added to the message to help diagnose credential
                         // problems; it stays empty if the failure came before the collection was
                         // obtained.
                         var userDomain = currentConnectionCollection != null
                                              ? currentConnectionCollection.AuthorizedIdentity.GetAttribute("DOMAIN", "")
                                              : string.Empty;
-                        exMsg = ex.Message;
                         MessageBox.Show(string.Format(
-                            "An exception occurred while querying work items. (UserDomain: {1}). {0}", exMsg, userDomain));
+                            "An exception occurred while querying work items. (UserDomain: {1}). {0}", ex.Message, userDomain));
                         // Return early so no partial grouping is built from a failed query.
                         return;
                     }
@@ -173,13 +166,11 @@ namespace GarreNia.TimeSheetControl_Reports_VSPackage
             }
             catch (Exception ex)
             {
-                string exMsg = string.Empty;
                 var userDomain = currentConnectionCollection != null
                                      ? currentConnectionCollection.AuthorizedIdentity.GetAttribute("DOMAIN", "")
                                      : string.Empty;
-                exMsg = ex.Message;
                 MessageBox.Show(string.Format(
-                    "An exception occurred while attempting to load tfs work items. (UserDomain: {1}). {0}", exMsg, userDomain));
+                    "An exception occurred while attempting to load tfs work items. (UserDomain: {1}). {0}", ex.Message, userDomain));
                 return;
             }
 
@@ -206,10 +197,8 @@ namespace GarreNia.TimeSheetControl_Reports_VSPackage
             }
             catch (Exception ex)
             {
-                string exMsg = string.Empty;
-                exMsg = ex.Message;
                 MessageBox.Show(string.Format("An exception occurred while building display of timesheet data. {0}",
-                                              exMsg));
+                                              ex.Message));
             }
         }
 
