@@ -320,36 +320,36 @@ namespace TimeSheetControl.Web
 
                 foreach (var entry in TimeSheet)
                 {
-                    TableRow row1 = new TableRow();
+                    TableRow entryRow = new TableRow();
 
-                    TableCell cell1 = new TableCell();
+                    TableCell userCell = new TableCell();
                     // HtmlEncode is needed because Label writes its Text into the page unencoded,
                     // and this text comes from stored user input.
-                    cell1.Controls.Add(new Label { Text = HttpUtility.HtmlEncode(entry.CreatedBy) });
-                    TableCell cell2 = new TableCell();
-                    cell2.Controls.Add(new Label { Text = entry.CreatedDate.ToShortDateString() });
-                    TableCell cell3 = new TableCell();
+                    userCell.Controls.Add(new Label { Text = HttpUtility.HtmlEncode(entry.CreatedBy) });
+                    TableCell dateCell = new TableCell();
+                    dateCell.Controls.Add(new Label { Text = entry.CreatedDate.ToShortDateString() });
+                    TableCell hoursCell = new TableCell();
                     // Hours are shown with two decimals, so 1.5 appears as 1.50.
-                    cell3.Controls.Add(new Label { Text = string.Format("{0:f2}", entry.Hours) });
-                    TableCell cell4 = new TableCell();
+                    hoursCell.Controls.Add(new Label { Text = string.Format("{0:f2}", entry.Hours) });
+                    TableCell commentsCell = new TableCell();
                     // Comments are user input too, so they are encoded for the same reason.
-                    cell4.Controls.Add(new Label { Text = HttpUtility.HtmlEncode(entry.Comments) });
+                    commentsCell.Controls.Add(new Label { Text = HttpUtility.HtmlEncode(entry.Comments) });
                    
-                    TableCell cell5 = new TableCell();
+                    TableCell deleteCell = new TableCell();
 
-                    var deleteLink = new Button() { Text = "Delete" };
+                    var deleteButton = new Button() { Text = "Delete" };
                     // The command argument holds the entry's position in TimeSheet. IndexOf
                     // returns the first equal entry.
-                    deleteLink.CommandArgument = TimeSheet.IndexOf(entry).ToString();
-                    deleteLink.Click += new EventHandler(deleteLink_Click);
+                    deleteButton.CommandArgument = TimeSheet.IndexOf(entry).ToString();
+                    deleteButton.Click += new EventHandler(DeleteButton_Click);
 
-                    row1.Cells.Add(cell1);
-                    row1.Cells.Add(cell2);
-                    row1.Cells.Add(cell3);
-                    row1.Cells.Add(cell4);
-                    row1.Cells.Add(cell5);
+                    entryRow.Cells.Add(userCell);
+                    entryRow.Cells.Add(dateCell);
+                    entryRow.Cells.Add(hoursCell);
+                    entryRow.Cells.Add(commentsCell);
+                    entryRow.Cells.Add(deleteCell);
 
-                    EntryTable.Rows.Add(row1);
+                    EntryTable.Rows.Add(entryRow);
                 }
 
                 ResetStyles();
@@ -385,7 +385,7 @@ namespace TimeSheetControl.Web
 
            
         }
-        private void deleteLink_Click(object sender, EventArgs e)
+        private void DeleteButton_Click(object sender, EventArgs e)
         {
             LogMessage("Delete Clicked");
         }
