@@ -14,19 +14,19 @@ namespace TimeSheetControl.ObjectModel
             List<TimesheetSummaryItem> result = new List<TimesheetSummaryItem>();
             // Iterates a snapshot array, so changes to this list during the loop don't disturb
             // enumeration.
-            foreach (TimesheetSummary projectTotals in this.ToArray())
+            foreach (TimesheetSummary workItemSummary in this.ToArray())
             {
                 // A work item with no entries adds nothing to the result.
-                foreach (TimeSheetEntry entry in projectTotals.WorkItemTimeSheet)
+                foreach (TimeSheetEntry entry in workItemSummary.WorkItemTimeSheet)
                 {
                     result.Add(new TimesheetSummaryItem()
                     {
-                        WIID = projectTotals.WorkItemID,
+                        WIID = workItemSummary.WorkItemID,
                         Entry = entry,
-                        ProjectName = projectTotals.ProjectName,
-                        Title = projectTotals.Title,
-                        Area = projectTotals.Area,
-                        Iteration = projectTotals.Iteration
+                        ProjectName = workItemSummary.ProjectName,
+                        Title = workItemSummary.Title,
+                        Area = workItemSummary.Area,
+                        Iteration = workItemSummary.Iteration
                     });
                 }
             }
